@@ -1,6 +1,6 @@
 // Stand-in for the Gibbed.IO stream library, which no package registry here serves: only the
 // members that USMSubtitles calls, written from its callers.
-using System;
+using System.Buffers.Binary;
 using System.IO;
 
 namespace Gibbed.IO
@@ -27,7 +27,7 @@ namespace Gibbed.IO
 
         public static short ReadValueS16(this Stream stream)
         {
-            return BitConverter.ToInt16(stream.ReadBytes(2), 0);
+            return BinaryPrimitives.ReadInt16LittleEndian(stream.ReadBytes(2));
         }
 
         public static int ReadValueS32(this Stream stream)
@@ -38,20 +38,18 @@ namespace Gibbed.IO
         public static int ReadValueS32(this Stream stream, Endian endian)
         {
             var data = stream.ReadBytes(4);
-            if (BitConverter.IsLittleEndian != (endian == Endian.Little))
-            {
-                Array.Reverse(data);
-            }
-            return BitConverter.ToInt32(data, 0);
+            return endian == Endian.Big
+                ? BinaryPrimitives.ReadInt32BigEndian(data)
+                : BinaryPrimitives.ReadInt32LittleEndian(data);
         }
 
         public static void WriteValueS32(this Stream stream, int value, Endian endian)
         {
-            var data = BitConverter.GetBytes(value);
-            if (BitConverter.IsLittleEndian != (endian == Endian.Little))
-            {
-                Array.Reverse(data);
-            }
+            var data = new byte[4];
+            if (endian == Endian.Big)
+                BinaryPrimitives.WriteInt32BigEndian(data, value);
+            else
+                BinaryPrimitives.WriteInt32LittleEndian(data, value);
             stream.WriteBytes(data);
         }
     }
